@@ -6,7 +6,7 @@ using Thorlabs.TELDEVIA.Core;
 
 namespace TELDEVIAOverlayPlugin
 {
-    public class TELDEVIAOverlayPlugin:ICamera_TELDEVIA_v1 {
+    public class TELDEVIAOverlayPlugin:ICamera_TELDEVIA_v1, IJallaTroPlugin_v1 {
         IPluginHost_v1 handle;
         Color wndColor;
 
@@ -36,10 +36,10 @@ namespace TELDEVIAOverlayPlugin
         }
 
         // TestCompatibility() determines if the host JallaTro is a valid host
-        public bool TestCompatibility(PluginHostType HostType) // return true only if JallaTro4TELDEVIA is the host.  This way this host type is integrated into the existing host menus
+        public bool TestCompatibility(PluginHostType HostType) // return true only if a TELDEVIA camera is the host.  This way this host type is integrated into the existing host menus
         {
             // Any other host type yields false.
-            return (HostType == PluginHostType.JallaTro4TELDEVIA);
+            return (HostType == PluginHostType.TELDEVIA_CAMERA);
         }
     }
 }

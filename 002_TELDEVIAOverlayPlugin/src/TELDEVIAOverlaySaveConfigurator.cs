@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Linq;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using Microsoft.WindowsAPICodePack.Shell;
 using Thorlabs.TELDEVIA.CoreInterfaces;
 using Thorlabs.TELDEVIA.Settings;
 using Thorlabs.TELDEVIA.JallaTroCore;
@@ -741,6 +740,11 @@ namespace TELDEVIAOverlayPlugin
         private const string identifier_recordingFileExtension = "RecordingFileExtension";
         private const string identifier_singleFileFormatIdx = "SingleFileFormatIdx";
         private const string identifier_recordingFileFormatIdx = "RecordingFormatIdx";
+
+        public TELDEVIAOverlaySaveConfiguratorParameters()
+            : this(null, null, null, null, null, null)
+        {
+        }
 
         public TELDEVIAOverlaySaveConfiguratorParameters(string saveFileName, string saveFolderPath, string singleFileExtension, string recordingFileExtension, int? singleFileFormatIdx, int? recordingFileFormatIdx)
         {

@@ -218,7 +218,7 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
         /// Can be set only once: Verify.IsNull rejects a second assignment, and the lock stops two
         /// writers from both passing the check.
         /// </summary>
-        [Jetbrains.Annotations.CanBeNull]
+        [JetBrains.Annotations.CanBeNull]
         public int[][] Histogram_orNull
         {
             // The getter takes no lock and returns null until the histogram is set.
@@ -241,7 +241,7 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
         /// <summary>
         /// Same rule as Histogram_orNull: set at most once, under the shared lock.
         /// </summary>
-        [Jetbrains.Annotations.CanBeNull]
+        [JetBrains.Annotations.CanBeNull]
         public int[][] RoiHistogram_orNull
         {
             get => this.internalRoiHistogram;
