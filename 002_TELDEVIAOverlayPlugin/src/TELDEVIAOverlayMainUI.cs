@@ -233,6 +233,7 @@ namespace TELDEVIAOverlayPlugin
                     {
                         if( m_parentOfSecondaryHandle != null )
                         {
+                            m_secondarySaveRecording = true;
                             PluginEvents.Plugin_EnableHost( m_parentOfSecondaryHandle, false );
                             PluginEvents.Plugin_StartRecording( m_parentOfSecondaryHandle, BuildCurrentSavePath(2, -1) );
                         }
@@ -241,6 +242,7 @@ namespace TELDEVIAOverlayPlugin
                 else //Stop recording
                 {
                     m_primarySaveRecording = false;
+                    m_secondarySaveRecording = false;
                     btnSaveSingleImage.Enabled = true;
                     btnConfigureSave.Enabled = true;
                     btnRecordImagesToggle.Text = "Start Recording";
@@ -854,7 +856,7 @@ namespace TELDEVIAOverlayPlugin
                             {
                                 PluginEvents.Plugin_StopRecording( m_parentHandle );
                                 m_primarySaveRecording = false;
-                                PluginEvents.Plugin_EnableHost( m_parentOfSecondaryHandle, true );
+                                PluginEvents.Plugin_EnableHost( m_parentHandle, true );
                             }
                             if( InvokeRequired == true )
                             {

@@ -347,11 +347,13 @@ namespace TELDEVIAOverlayPlugin
 
         private void TELDEVIAOverlaySaveConfigurator_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing is always cancelled, so the form stays alive and is reused. The parent is
-            // asked to close it instead, once per showing.
+            // Closing is always cancelled, so the form stays alive and is reused. As with Cancel,
+            // the values from the showing are restored and the parent is asked to close it
+            // instead, once per showing.
             e.Cancel = true;
             if (!this.m_requestedFormCloseFromParent)
             {
+                this.RestoreSaveConfiguration();
                 this.RequestFormCloseFromParentEvent?.Invoke(this);
                 this.m_requestedFormCloseFromParent = true;
             }

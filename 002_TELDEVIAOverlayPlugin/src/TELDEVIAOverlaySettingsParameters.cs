@@ -262,8 +262,7 @@ namespace TELDEVIAOverlayPlugin
             }
 
             // Create the save configuration node.
-            TELDEVIAOverlaySaveConfiguratorParameters defaultSaveConfigurationParameters = new TELDEVIAOverlaySaveConfiguratorParameters();
-            settingDictionary.Add(identifier_saveConfigurationParameters, defaultSaveConfigurationParameters.GetAsSettingDictionary());
+            settingDictionary.Add(identifier_saveConfigurationParameters, SaveConfiguratorParameters.GetAsSettingDictionary());
         }
 
         /// <summary>
