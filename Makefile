@@ -1,5 +1,5 @@
 # Builds the native Fenrir stand-in and every project; `make test` also runs the tests under Mono.
-XUNIT = $(HOME)/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+XUNIT = $(shell dotnet nuget locals global-packages --list | sed 's/^global-packages: //')xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 FENRIR = stubs/fenrir/libthorlabs_teldevia_fenrir_sdk.so
 
 build:
