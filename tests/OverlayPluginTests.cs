@@ -36,6 +36,8 @@ public class OverlayPluginTests
     [Fact]
     public void P1_HostFindsThePluginByPathAndOpensItsWindow()
     {
+        // The window starts from no settings file, in the tests' own settings folder.
+        File.Delete(OverlayTestSession.SettingsPath);
         string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TELDEVIAOverlayPlugin.dll");
         Type type = Assembly.LoadFrom(path).GetTypes().Single(t => typeof(IJallaTroPlugin_v1).IsAssignableFrom(t));
         var plugin = (IJallaTroPlugin_v1)Activator.CreateInstance(type);
