@@ -39,6 +39,7 @@ class Frame : IImageDataUShort1D
             }
         }
         bitmap.UnlockBits(data);
+        ImageData_RGB = ImageData_monoOrBGR.Select((value, i) => ImageData_monoOrBGR[i - i % 3 + 2 - i % 3]).ToArray();
     }
 
     public int Width_pixels { get; }
@@ -46,6 +47,8 @@ class Frame : IImageDataUShort1D
     public int BitDepth => 8;
     public ImageDataFormat ImageDataFormat => ImageDataFormat.BGR;
     public ushort[] ImageData_monoOrBGR { get; }
+    /// <summary>The same values as R, G, B, as a recording's TIFF pages take them.</summary>
+    public ushort[] ImageData_RGB { get; }
 
     public Bitmap ToBitmap_Format24bppRgb()
     {
@@ -140,9 +143,8 @@ class HostWindow : Form
         }
         if (camera.Recorder != null)
         {
-            ushort[] bgr = camera.Frame.ImageData_monoOrBGR;
             var config = new ImageWriteConfiguration { ImageWritePath = camera.RecordingPath, Width = camera.Frame.Width_pixels, Height = camera.Frame.Height_pixels, BitsPerChannel = 8, ChannelCount = 3 };
-            config.RawMultiChannelData = bgr.Select((value, i) => bgr[i - i % 3 + 2 - i % 3]).ToArray();
+            config.RawMultiChannelData = camera.Frame.ImageData_RGB;
             config.LongMeta[(int)TELDEVIA_TIFF_TAG.TIFFTAG_FRAME_NUMBER] = new ImageMetaData<long> { m_metaData = new long[] { camera.FrameNumber } };
             camera.Recorder.AddWrite(config, reporter);
         }
