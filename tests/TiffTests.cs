@@ -141,8 +141,14 @@ public class TiffTests
         Assert.Equal(((short)8, (short)1), (loader.BitsPerChannel(), loader.NumColorChannels()));
         loader.Close();
 
-        // eBmp writes a TIFF container, and a .jpg name becomes .tif; eJpg makes .tif a .jpg.
+        // 8-bit colour is reordered to R, G, B too.
         var eightBit = new FrameData(2, 1, 8, ImageDataFormat.BGR, new ushort[] { 10, 20, 30, 40, 50, 60 });
+        Tiff16BitUtilities.SaveImageDataToDisk(eightBit, Path.Combine(folder, "l6_colour8.tif"), FileFormat.eTiff, reporter);
+        loader = Open(Path.Combine(folder, "l6_colour8.tif"));
+        Assert.Equal(new ushort[] { 30, 20, 10, 60, 50, 40 }, loader.LoadMultiChannelImage());
+        loader.Close();
+
+        // eBmp writes a TIFF container, and a .jpg name becomes .tif; eJpg makes .tif a .jpg.
         Tiff16BitUtilities.SaveImageDataToDisk(eightBit, Path.Combine(folder, "l6_bmp.jpg"), FileFormat.eBmp, reporter);
         Assert.True(Open(Path.Combine(folder, "l6_bmp.tif")).Close());
         Tiff16BitUtilities.SaveImageDataToDisk(eightBit, Path.Combine(folder, "l6_jpg.tif"), FileFormat.eJpg, reporter);

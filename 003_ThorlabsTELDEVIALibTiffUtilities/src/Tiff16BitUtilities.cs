@@ -119,13 +119,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             {
                 imageWriteConfiguration.RawSingleChannelData1D = imageDataUShort1D.ImageData_monoOrBGR;
             }
-            else if (imageWriteConfiguration.BitsPerChannel == 8)
-            {
-                imageWriteConfiguration.RawMultiChannelData = imageDataUShort1D.ImageData_monoOrBGR;
-            }
             else
             {
-                // 16-bit colour data is copied with each triplet reversed from BGR to RGB, leaving
+                // Colour data, 8-bit or 16-bit, is copied with each triplet reversed from BGR to RGB, leaving
                 // the source array untouched.
                 var rgbSaveImageData = new ushort[imageDataUShort1D.ImageData_monoOrBGR.Length];
 
