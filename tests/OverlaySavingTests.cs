@@ -83,6 +83,15 @@ public class OverlaySavingTests
     [Fact]
     public void AHostThatCancelsItsRecordingStopsTheOther()
     {
+        // Back where Stop Recording leaves it: the next click starts a recording on both hosts.
+        void BackAtStartRecording(OverlayTestSession session)
+        {
+            Assert.Equal("Start Recording", session.Control<Button>("btnRecordImagesToggle").Text);
+            session.Requests.Clear();
+            session.Click("btnRecordImagesToggle");
+            Assert.Equal(new[] { "SN-A", "SN-B" }, session.Requests.Where(request => request.StartsWith("record ")).Select(request => request.Split(' ')[1]));
+        }
+
         using (var session = new OverlayTestSession())
         {
             session.Click("btnRecordImagesToggle");
@@ -90,6 +99,7 @@ public class OverlaySavingTests
             PluginEvents.Host_RecordingCancelled(session.Others[0]);
             Assert.Equal(new[] { "enable SN-B", "stop recording SN-A", "enable SN-A" }, session.Requests);
             Assert.True(SaveButtonsEnabled(session));
+            BackAtStartRecording(session);
         }
         using (var session = new OverlayTestSession())
         {
@@ -97,6 +107,7 @@ public class OverlaySavingTests
             session.Requests.Clear();
             PluginEvents.Host_RecordingCancelled(session.Primary);
             Assert.Equal(new[] { "enable SN-A", "stop recording SN-B", "enable SN-B" }, session.Requests);
+            BackAtStartRecording(session);
         }
     }
 

@@ -813,13 +813,15 @@ namespace TELDEVIAOverlayPlugin
         }
         /// <summary>
         /// When one camera's recording is cancelled, the other camera's recording is also stopped
-        /// if it is marked as recording. Both hosts and the save buttons are then enabled again.
+        /// if it is marked as recording. Both hosts and the save buttons are then enabled again, and
+        /// the button reads Start Recording as after Stop Recording.
         /// </summary>
         private void PluginEvents_Plugin_RecordingCancelled( IPluginHost_v1 pluginHost_v1 )
         {
             if( m_primarySaveRecording == true && pluginHost_v1 == m_parentHandle )
             {
                 PluginEvents.Plugin_EnableHost( pluginHost_v1, true );
+                m_primarySaveRecording = false;
                 if( m_secondarySaveRecording == true )
                 {
                     lock( m_ParentOfSecondaryHandleLock )
@@ -836,11 +838,13 @@ namespace TELDEVIAOverlayPlugin
                 {
                     BeginInvoke( m_enableSaveButtons, true );
                     BeginInvoke( m_enableSaveConfiguration, true );
+                    BeginInvoke( new System.Action( () => btnRecordImagesToggle.Text = "Start Recording" ) );
                 }
                 else
                 {
                     EnableSaveControls( true );
                     EnableSaveConfiguration( true );
+                    btnRecordImagesToggle.Text = "Start Recording";
                 }
             }
             if( m_secondarySaveRecording == true )
@@ -852,6 +856,7 @@ namespace TELDEVIAOverlayPlugin
                         if( pluginHost_v1 == m_parentOfSecondaryHandle )
                         {
                             PluginEvents.Plugin_EnableHost( pluginHost_v1, true );
+                            m_secondarySaveRecording = false;
                             if( m_primarySaveRecording == true )
                             {
                                 PluginEvents.Plugin_StopRecording( m_parentHandle );
@@ -862,11 +867,13 @@ namespace TELDEVIAOverlayPlugin
                             {
                                 BeginInvoke( m_enableSaveButtons, true );
                                 BeginInvoke( m_enableSaveConfiguration, true );
+                                BeginInvoke( new System.Action( () => btnRecordImagesToggle.Text = "Start Recording" ) );
                             }
                             else
                             {
                                 EnableSaveControls( true );
                                 EnableSaveConfiguration( true );
+                                btnRecordImagesToggle.Text = "Start Recording";
                             }
                         }
                     }
