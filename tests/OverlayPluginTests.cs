@@ -80,6 +80,14 @@ public class OverlayPluginTests
             Assert.Equal(new[] { "SN-B" }, list.Items.Cast<string>());
             Assert.Equal(0, list.SelectedIndex);
             Assert.Equal("Start Overlay", session.Control<Button>("btnOverlaySessionToggle").Text);
+
+            // A host that sends a frame before announcing itself is listed, and choosing it works.
+            var unannounced = new FakeHost("SN-D");
+            OverlayTestSession.SendFrame(unannounced, Image(1, 1, Color.Black), 1);
+            Assert.Equal(new[] { "SN-B", "SN-D" }, list.Items.Cast<string>());
+            list.SelectedIndex = 1;
+            session.Click("btnOverlaySessionToggle");
+            Assert.Contains("start video SN-D", session.Requests);
         }
     }
 
@@ -142,6 +150,11 @@ public class OverlayPluginTests
             Bitmap merged = Overlay(session, Image(2, 1, Color.Black), Image(2, 1, Color.White, Color.FromArgb(10, 10, 10)));
             AssertColor(Color.FromArgb(102, 102, 102), merged.GetPixel(0, 0), 1);
             AssertColor(Color.FromArgb(4, 4, 4), merged.GetPixel(1, 0), 1);
+        }
+        // A stored opacity with a fraction is read; the track bar keeps whole numbers, so 60.5 acts as 60: 153.
+        using (var session = new OverlayTestSession(("Opacity", "60.5"), ("ForegroundFalseColor", "NONE"), ("BackgroundFalseColor", "NONE")))
+        {
+            AssertColor(Color.FromArgb(153, 153, 153), Overlay(session, Image(1, 1, Color.Black), Image(1, 1, Color.White)).GetPixel(0, 0), 1);
         }
     }
 

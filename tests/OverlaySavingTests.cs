@@ -31,14 +31,14 @@ public class OverlaySavingTests
         using (var session = new OverlayTestSession())
         {
             session.OnSnapshot = host => OverlayTestSession.SendFrame(host, frame, host == session.Primary ? 12u : 40u);
-            File.WriteAllText(Path.Combine(session.SaveFolder, "pair_C2_F12_Z0000.png"), "");
+            File.WriteAllText(Path.Combine(session.SaveFolder, "pair_C2_F00012_Z0000.png"), "");
             session.Click("btnSaveSingleImage");
             string prefix = session.SaveFolder + "\\pair_";
-            Assert.Equal(new[] { "disable SN-A", "snapshot SN-A", $"save SN-A {prefix}C1_F12_Z0000.png", "enable SN-A",
-                                 "disable SN-B", "snapshot SN-B", $"save SN-B {prefix}C2_F12_Z0000_1.png", "enable SN-B" }, session.Requests);
+            Assert.Equal(new[] { "disable SN-A", "snapshot SN-A", $"save SN-A {prefix}C1_F00012_Z0000.png", "enable SN-A",
+                                 "disable SN-B", "snapshot SN-B", $"save SN-B {prefix}C2_F00012_Z0000_1.png", "enable SN-B" }, session.Requests);
             Assert.True(SaveButtonsEnabled(session));
 
-            // Frame numbers below five are padded to five digits.
+            // Frame numbers with fewer than five digits are padded to five.
             session.Requests.Clear();
             session.OnSnapshot = host => OverlayTestSession.SendFrame(host, frame, 3);
             session.Click("btnSaveSingleImage");

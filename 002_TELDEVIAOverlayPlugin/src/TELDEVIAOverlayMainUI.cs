@@ -377,7 +377,7 @@ namespace TELDEVIAOverlayPlugin
                 pathWithoutExtension = m_teldeviaOverlaySaveConfigurator.SaveFolderPath + "\\" +
                                        m_teldeviaOverlaySaveConfigurator.SaveFileName + 
                                        "_C" + cameraNumber +
-                                       "_F" + (frameNumber < m_padding.Length
+                                       "_F" + (newNumLen < m_padding.Length
                                                    ? m_padding.Substring( newNumLen ) + frameNumber.ToString()
                                                    : frameNumber.ToString()) +
                                        "_Z0000";
@@ -715,7 +715,9 @@ namespace TELDEVIAOverlayPlugin
         {
             if (pluginHost_v1 != m_parentHandle && cbSerialNumberOverlay.Items.Contains(pluginHost_v1.HostName()) == false) //If not self and not present in Overlay Source list
             {
-                //Update Overlay Source list but don't invoke.
+                //Update Overlay Source list but don't invoke. As on announced presence, the
+                //handle goes into the list before the name, keeping both in the same order.
+                m_secondaryCameraHandleList.Add(pluginHost_v1);
                 m_updateSecondaryCameraList(pluginHost_v1.HostName(), true);
                 lock (m_ParentOfSecondaryHandleLock)
                 {

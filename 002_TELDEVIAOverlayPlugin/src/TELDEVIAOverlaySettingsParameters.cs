@@ -284,9 +284,9 @@ namespace TELDEVIAOverlayPlugin
             teldeviaOverlayConfigParameters.ForegroundFlipHorizontal = teldeviaOverlaySettingsDictionary.GetAsBool(identifier_foregroundFlipHorizontal, teldeviaOverlayConfigParameters.ForegroundFlipHorizontal);
             teldeviaOverlayConfigParameters.ForegroundFlipVertical = teldeviaOverlaySettingsDictionary.GetAsBool(identifier_foregroundFlipVertical, teldeviaOverlayConfigParameters.ForegroundFlipVertical);
             teldeviaOverlayConfigParameters.ForegroundThreshold = (int)teldeviaOverlaySettingsDictionary.GetAsUInt(identifier_foregroundThreshold, (uint)teldeviaOverlayConfigParameters.ForegroundThreshold);
-            // Opacity is read as an unsigned whole number and then assigned back into the decimal
-            // field. The fallback is the current value, which is 50.
-            teldeviaOverlayConfigParameters.Opacity = (int)teldeviaOverlaySettingsDictionary.GetAsUInt(identifier_opacity, (uint)teldeviaOverlayConfigParameters.Opacity); 
+            // Opacity is read as the decimal that SetAsDecimal wrote. The fallback is the current
+            // value, which is 50.
+            teldeviaOverlayConfigParameters.Opacity = teldeviaOverlaySettingsDictionary.GetAsDecimal(identifier_opacity, teldeviaOverlayConfigParameters.Opacity); 
             
             // The nested save settings are used only when the key exists and holds a dictionary.
             // Any other case falls through to fresh defaults.
