@@ -91,7 +91,10 @@ public class TiffTests
     {
         string path = Path.Combine(folder, "l4_12.tif");
         var reporter = new RecordingReporter();
-        Assert.Throws<Thorlabs.TELDEVIA.Core.GeneralException>(() => TiffWriterFactory.CreateTiffFileWriter().WriteSingleImage(Config(path, 2, 2, 12, 1, Ramp(4, 1)), reporter));
+        // The writer has written an image before, so it holds that image's data.
+        var writer = TiffWriterFactory.CreateTiffFileWriter();
+        writer.WriteSingleImage(Config(Path.Combine(folder, "l4_before_12.tif"), 2, 2, 8, 1, Ramp(4, 1)), reporter);
+        Assert.Throws<Thorlabs.TELDEVIA.Core.GeneralException>(() => writer.WriteSingleImage(Config(path, 2, 2, 12, 1, Ramp(4, 1)), reporter));
         Assert.Contains(reporter.Messages, m => m.Contains("bits per channel"));
         Assert.False(File.Exists(path));
     }
@@ -114,6 +117,16 @@ public class TiffTests
         Assert.True(first.SetDirectory(166));
         Assert.Equal(166L, first.GetTagValueLong(TELDEVIA_TIFF_TAG.TIFFTAG_FRAME_NUMBER)[0]);
         first.Close();
+        // Each page of the full file carries its own page number and the page count.
+        using (var tiff = BitMiracle.LibTiff.Classic.Tiff.Open(path, "r"))
+        {
+            foreach (short page in new short[] { 0, 166 })
+            {
+                tiff.SetDirectory(page);
+                var field = tiff.GetField(BitMiracle.LibTiff.Classic.TiffTag.PAGENUMBER);
+                Assert.Equal((page, 167), (field[0].ToInt(), field[1].ToInt()));
+            }
+        }
         var next = Open(Path.Combine(folder, "run_4.tif"));
         Assert.Equal(1, next.NumDirectories());
         Assert.Equal(Ramp(6, 1 + 167 % 40), next.LoadMultiChannelImage());
@@ -148,9 +161,12 @@ public class TiffTests
         Assert.Equal(new ushort[] { 30, 20, 10, 60, 50, 40 }, loader.LoadMultiChannelImage());
         loader.Close();
 
-        // eBmp writes a TIFF container, and a .jpg name becomes .tif; eJpg makes .tif a .jpg.
+        // eBmp writes a bitmap named .bmp; eJpg makes .tif a .jpg.
         Tiff16BitUtilities.SaveImageDataToDisk(eightBit, Path.Combine(folder, "l6_bmp.jpg"), FileFormat.eBmp, reporter);
-        Assert.True(Open(Path.Combine(folder, "l6_bmp.tif")).Close());
+        using (var image = Image.FromFile(Path.Combine(folder, "l6_bmp.bmp")))
+        {
+            Assert.Equal(System.Drawing.Imaging.ImageFormat.Bmp.Guid, image.RawFormat.Guid);
+        }
         Tiff16BitUtilities.SaveImageDataToDisk(eightBit, Path.Combine(folder, "l6_jpg.tif"), FileFormat.eJpg, reporter);
         using (var stream = File.OpenRead(Path.Combine(folder, "l6_jpg.jpg")))
         using (var image = Image.FromStream(stream))

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using Thorlabs.TELDEVIA.Core;
 using Thorlabs.TELDEVIA.CoreInterfaces;
 using Thorlabs.TELDEVIA.ImageDataInterfaces;
@@ -53,15 +54,13 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                 case FileFormat.eBmp:
                     using (Bitmap image = colorImage.ToBitmap_Format24bppRgb())
                     {
-                        // Since the output is a gray scale image we want to force the extension to be tiff not jpg
-                        var fileName = saveFilenameWithPath.Replace(".jpg", ".tif");
+                        // Since the output is a bitmap we want to force the extension to be bmp
+                        var fileName = Path.ChangeExtension(saveFilenameWithPath, ".bmp");
 
                         // This is how we normally save an image (except for tiff we also need to set the image format)
                         try
                         {
-                            // The bitmap branch writes TIFF container format regardless of the
-                            // extension left on the file name.
-                            image.Save(fileName, ImageFormat.Tiff);
+                            image.Save(fileName, ImageFormat.Bmp);
                         }
                         catch (Exception e)
                         {
@@ -90,8 +89,8 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                 case FileFormat.eJpg:
                     using (Bitmap image = colorImage.ToBitmap_Format24bppRgb())
                     {
-                        // Every ".tif" in the path is replaced so the file gets a JPEG extension.
-                        BitmapUtilities.SaveJpgBitmap(saveFilenameWithPath.Replace(".tif", ".jpg"), image);
+                        // The file's extension, and only that, becomes ".jpg".
+                        BitmapUtilities.SaveJpgBitmap(Path.ChangeExtension(saveFilenameWithPath, ".jpg"), image);
                     }
                     break;
                 default:

@@ -715,9 +715,10 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                 // Convert the 2D array of values into a 1D array of bytes
                 if (!Convert2DTo1DArray_mustBeLocked(_writeConfiguration, ref imageSaveDataParam, messageReporter))
                 {
-                    // On conversion failure the handle is closed, but the method still returns
-                    // true. The caller then goes on to use the closed handle.
+                    // On conversion failure the handle is closed and false is returned, so the
+                    // caller writes nothing to the closed handle.
                     image.Close();
+                    return false;
                 }
 
                 // if we successfully wrote the write config, reset so it can't be reused accidentally
@@ -749,12 +750,16 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             }
             for (Int32 i = 0; i < numDirs; i++)
             {
-                // PAGENUMBER takes the zero-based page index and the total page count. Every
-                // iteration sets the field on the current directory, directory 0, because nothing
-                // advances the directory inside the loop.
+                // PAGENUMBER takes the zero-based page index and the total page count. Each page
+                // is made current, stamped and rewritten in turn.
+                multipageTiff.SetDirectory((short)i);
                 if (!multipageTiff.SetField(TiffTag.PAGENUMBER, i, numDirs))
                 {
                     messageReporter.ReportMessage($"SetPageNumbers_mustBeLocked error in SetField.");
+                }
+                if (!multipageTiff.RewriteDirectory())
+                {
+                    messageReporter.ReportMessage($"SetPageNumbers_mustBeLocked error in RewriteDirectory.");
                 }
             }
         }
