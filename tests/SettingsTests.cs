@@ -45,6 +45,19 @@ public class SettingsTests
         Assert.Equal("x", ((ISettingString)readList[0]).Value);
         Assert.Equal("y", ((ISettingString)((ISettingCollection)readList[1])[0]).Value);
         Assert.Equal(settings.ToJSONString(), read.ToJSONString());
+
+        // A bare file name is a file in the working directory.
+        string workingDirectory = Environment.CurrentDirectory;
+        try
+        {
+            Environment.CurrentDirectory = Path.GetDirectoryName(path);
+            SettingDictionary.FromFile("bare.json");
+            Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(path), "bare.json")));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = workingDirectory;
+        }
     }
 
     [Fact]

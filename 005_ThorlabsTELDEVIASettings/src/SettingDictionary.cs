@@ -286,10 +286,8 @@ namespace Thorlabs.TELDEVIA.Settings
             }
 
             // Check the directory it exists
-            string fileDirectory = Path.GetDirectoryName(pathAndFilename) ?? throw new InvalidOperationException($"Invalid directory name: '{pathAndFilename}'.");
-            // Path.GetDirectoryName returns an empty string for a bare file name, and
-            // Directory.Exists("") is false, so such a path reaches CreateDirectory, which rejects
-            // an empty path.
+            // The full path gives a bare file name the current working directory as its folder.
+            string fileDirectory = Path.GetDirectoryName(Path.GetFullPath(pathAndFilename)) ?? throw new InvalidOperationException($"Invalid directory name: '{pathAndFilename}'.");
             if (!Directory.Exists(fileDirectory))
             {
                 // Create it
