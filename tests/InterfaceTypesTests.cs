@@ -29,13 +29,16 @@ public class InterfaceTypesTests
         Assert.Equal(6, twoD[1, 2, 0]);
         var threeD = new ImageData(new ushort[,,] { { { 7, 8 } } }, 16);
         Assert.Equal((7, 8, ImageData.ImageDataType.USHORT_3D), (threeD[0, 0], threeD[0, 0, 1], threeD.DataType));
+        // The 2D array of 3D data holds channel 0, as the two-index indexer gives.
+        Assert.Equal(new ushort[,] { { 7 } }, threeD.UShort2D);
     }
 
     [Fact]
-    public void ImageDataKeepsOnlyARoiAwayFromTheOrigin()
+    public void ImageDataKeepsARoiFromTheOriginOnButNotAnEmptyOne()
     {
-        Assert.Equal(new Rectangle(0, 0, 4, 2), new ImageData(new ushort[8], 4, 2, 1, 8, new Rectangle(0, 0, 2, 2)).ROI);
-        Assert.Equal(new Rectangle(0, 0, 4, 2), new ImageData(new ushort[8], 4, 2, 1, 8, new Rectangle(1, 0, 2, 2)).ROI);
+        Assert.Equal(new Rectangle(0, 0, 2, 2), new ImageData(new ushort[8], 4, 2, 1, 8, new Rectangle(0, 0, 2, 2)).ROI);
+        Assert.Equal(new Rectangle(1, 0, 2, 2), new ImageData(new ushort[8], 4, 2, 1, 8, new Rectangle(1, 0, 2, 2)).ROI);
+        Assert.Equal(new Rectangle(0, 0, 4, 2), new ImageData(new ushort[8], 4, 2, 1, 8, Rectangle.Empty).ROI);
         Assert.Equal(new Rectangle(1, 1, 2, 1), new ImageData(new ushort[8], 4, 2, 1, 8, new Rectangle(1, 1, 2, 1)).ROI);
     }
 

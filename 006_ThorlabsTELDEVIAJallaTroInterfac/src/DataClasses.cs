@@ -138,9 +138,9 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
             }
             set
             {
-                // Only a ROI with X and Y both above zero is stored; any other value, including
-                // one starting at the origin, is dropped with no error.
-                if ((value.X > 0) && (value.Y > 0))
+                // A ROI with X and Y at zero or above and a positive size is stored; any other
+                // value, such as an empty rectangle, is dropped with no error.
+                if ((value.X >= 0) && (value.Y >= 0) && (value.Width > 0) && (value.Height > 0))
                 {
                     this.roi = value;
                     this.roiSet = true;
@@ -151,8 +151,8 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
         public ushort[] UShort1D { get; }
 
         /// <summary>
-        /// When no 2D array exists, it is built once from the flat data with the same 0.3/0.6/0.1
-        /// mix and cached, so later reads return the same array.
+        /// When no 2D array exists, it is built once and cached, so later reads return the same
+        /// array: from 3D data it takes channel 0, from the flat data the same 0.3/0.6/0.1 mix.
         /// </summary>
         public ushort[,] UShort2D
         {
@@ -160,14 +160,15 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
             {
                 if (this.ushort2D == null)
                 {
-                    // Building the gray array reads channels 0 to 2 of every pixel, so flat data
-                    // needs at least 3 channels here as well.
+                    // As in the two-index indexer, 3D data gives channel 0. Building the gray array
+                    // from flat data reads channels 0 to 2 of every pixel, so it needs at least 3
+                    // channels here as well.
                     this.ushort2D = new ushort[Height, Width];
                     for (int i = 0; i < Height; i++)
                     {
                         for (int j = 0; j < Width; j++)
                         {
-                            this.ushort2D[i, j] = (ushort)((((0.3 * this.UShort1D[(((i * Width) * Channels) + (j * Channels)) + 2]) + (0.6 * this.UShort1D[(((i * Width) * Channels) + (j * Channels)) + 1])) + (0.1 * this.UShort1D[((i * Width) * Channels) + (j * Channels)])));
+                            this.ushort2D[i, j] = (this.UShort3D != null) ? this.UShort3D[i, j, 0] : (ushort)((((0.3 * this.UShort1D[(((i * Width) * Channels) + (j * Channels)) + 2]) + (0.6 * this.UShort1D[(((i * Width) * Channels) + (j * Channels)) + 1])) + (0.1 * this.UShort1D[((i * Width) * Channels) + (j * Channels)])));
                         }
                     }
                 }
