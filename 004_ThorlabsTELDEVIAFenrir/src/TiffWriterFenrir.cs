@@ -33,7 +33,7 @@ namespace Thorlabs.TELDEVIA.Fenrir
 
         /// <summary>
         /// Builds the name from the configured path plus the running counter, e.g.
-        /// "C:\data\run.tif" with count 2 becomes "C:\data//run_2.tif"; the ".tif" extension is
+        /// "C:\data\run.tif" with count 2 becomes "C:\data\run_2.tif"; the ".tif" extension is
         /// always used whatever the path had.
         /// </summary>
         private unsafe void OpenMultiFileHandle(ImageWriteConfiguration imageWriteConfiguration, IMessageReporter messageReporter)
@@ -46,9 +46,9 @@ namespace Thorlabs.TELDEVIA.Fenrir
             directoryPath = Path.GetDirectoryName(imageWriteConfiguration.ImageWritePath);
             Core.Verify.IsNotNull(directoryPath, nameof(directoryPath));
 
-            // GetDirectoryName returns an empty string for a bare file name, so the file is then
-            // opened as "//name_N.tif".
-            var fileName = directoryPath + "//" + baseFileName + "_" + multiFileCount.ToString() + ".tif";
+            // GetDirectoryName returns an empty string for a bare file name, and Combine then
+            // leaves "name_N.tif" in the working directory.
+            var fileName = Path.Combine(directoryPath, baseFileName + "_" + multiFileCount.ToString() + ".tif");
             
             var Status = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_open(fileName, "w", ref multiPageFileHandle);
             if (Status != (int)TL_FENRIR_ERROR.NO_ERROR)
@@ -189,12 +189,12 @@ namespace Thorlabs.TELDEVIA.Fenrir
 
                 baseFileName = Path.GetFileNameWithoutExtension(imageWriteConfiguration.ImageWritePath);
                 Core.Verify.IsNotNull(baseFileName, nameof(baseFileName));
-                // A trailing "_digit" is taken as a series index, e.g. "scan_3" sets
-                // multiFileCount to 3 and baseFileName to "scan"; only one digit is read, so
-                // "scan_12" is left as it is.
+                // A trailing "_digit" is taken as a series index, e.g. "scan_3" sets baseFileName
+                // to "scan"; only one digit is read, so "scan_12" is left as it is. The index is
+                // discarded, so a running series keeps its own counter.
                 if (baseFileName.Length > 1 &&
                     baseFileName[baseFileName.Length - 2] == '_' &&
-                    Int32.TryParse(baseFileName.Substring(baseFileName.Length - 1), out multiFileCount)) //there is no way to get the index into the out value from Substring(), so just pass multiFileCount
+                    Int32.TryParse(baseFileName.Substring(baseFileName.Length - 1), out _))
                 {
                     baseFileName = baseFileName.Substring(0, baseFileName.Length - 2);
                 }
@@ -322,9 +322,13 @@ namespace Thorlabs.TELDEVIA.Fenrir
                 // code reads the pointer.
                 fixed (T* continuousAddress = &kvp.Value.m_metaData[0])
                 {
-                    thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_set_tag(fileHandle, kvp.Key,
+                    var result = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_set_tag(fileHandle, kvp.Key,
                         (int)tiffTagDataType, GetSizeOfTiffTagDataType(tiffTagDataType),
                         1, continuousAddress);
+                    if (result != (int)TL_FENRIR_ERROR.NO_ERROR)
+                    {
+                        throw new System.InvalidOperationException($"{nameof(thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_set_tag)} failed for tag {kvp.Key} with error code {result}.");
+                    }
                 }
             }
 
@@ -343,9 +347,13 @@ namespace Thorlabs.TELDEVIA.Fenrir
 
                 fixed (byte* continuousAddress = stringAsBytes)
                 {
-                    thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_set_tag(fileHandle, kvp.Key,
+                    var result = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_set_tag(fileHandle, kvp.Key,
                         (int)TIFF_TAG_DATA_TYPE.TIFF_TAG_DATA_TYPE_ASCII, 1*sizeof(byte),
                         stringAsBytes.Length, continuousAddress);
+                    if (result != (int)TL_FENRIR_ERROR.NO_ERROR)
+                    {
+                        throw new System.InvalidOperationException($"{nameof(thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_set_tag)} failed for tag {kvp.Key} with error code {result}.");
+                    }
                 }
             }
             
