@@ -58,7 +58,7 @@ public class CameraSettingsTests
     }
 
     [Fact]
-    public void LoadClampsToTheCameraRangesButNotBlackLevel()
+    public void LoadClampsToTheCameraRanges()
     {
         var settings = new SettingDictionary();
         settings.SetAsUInt("ExposureTime_us", 1);
@@ -68,7 +68,7 @@ public class CameraSettingsTests
         settings.SetAsDouble("FrameRateControlValue_fps", 99.5);
         var camera = Full();
         LoadCameraSettingsFromDictionary(camera, settings, true);
-        Assert.Equal((64u, 480u, 5000u, 1u, 60000), (camera.ExposureTime_us, camera.Gain, camera.BlackLevel, camera.HotPixelCorrectionThreshold, camera.FrameRateControlValue_fps));
+        Assert.Equal((64u, 480u, 100u, 1u, 60000), (camera.ExposureTime_us, camera.Gain, camera.BlackLevel, camera.HotPixelCorrectionThreshold, camera.FrameRateControlValue_fps));
 
         settings.SetAsUInt("ExposureTime_us", 20000000);
         settings.SetAsUInt("Gain", 10);
@@ -108,8 +108,10 @@ public class CameraSettingsTests
         camera.IsCoolingEnabled = true;
         camera.Taps = Taps.Two;
         camera.ExposureTime_us = 1234;
+        camera.DataRate = DataRate.Globe;
         LoadCameraSettingsFromDictionary(camera, new SettingDictionary(), true);
-        Assert.Equal((true, Taps.One, DataRate.FPSOptimized, false, 1234u), (camera.IsLEDOn, camera.Taps, camera.DataRate, camera.IsCoolingEnabled, camera.ExposureTime_us));
+        // With no data rate stored the camera keeps its own.
+        Assert.Equal((true, Taps.One, DataRate.Globe, false, 1234u), (camera.IsLEDOn, camera.Taps, camera.DataRate, camera.IsCoolingEnabled, camera.ExposureTime_us));
 
         var fixedCooling = new Camera("Cooled", 640, 480, CameraFeatures.Cooling);
         LoadCameraSettingsFromDictionary(fixedCooling, new SettingDictionary(), true);

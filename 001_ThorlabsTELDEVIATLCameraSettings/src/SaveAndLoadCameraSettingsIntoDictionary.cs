@@ -228,11 +228,11 @@ namespace Thorlabs.TELDEVIA.TLCameraSettings
             if (cameraSettings.ContainsKey("BlackLevel"))
             {
                 uint blackLevel = cameraSettings.GetAsUInt("BlackLevel", 0);
-                // Unlike gain, black level is written without clamping to BlackLevelRange once the
-                // feature is present.
+                // As with gain, black level is clamped to BlackLevelRange once the feature is
+                // present.
                 if (camera.BlackLevelRange.Maximum != 0)
                 {
-                    camera.BlackLevel = blackLevel;
+                    camera.BlackLevel = Math.Min(Math.Max(blackLevel, camera.BlackLevelRange.Minimum), camera.BlackLevelRange.Maximum);
                 }
             }
 
@@ -515,8 +515,8 @@ namespace Thorlabs.TELDEVIA.TLCameraSettings
                 || camera.GetIsDataRateSupported(DataRate.HDR) || camera.GetIsDataRateSupported(DataRate.ReadoutOptimized))
             {
                 // This is entered if any of the four data rates is supported. When the key is
-                // absent, it falls back to FPSOptimized whether or not that rate is supported.
-                DataRate dataRate = cameraSettings.GetAsEnum<DataRate>("DataRate", DataRate.FPSOptimized);
+                // absent, the camera keeps its current data rate.
+                DataRate dataRate = cameraSettings.GetAsEnum<DataRate>("DataRate", camera.DataRate);
                 camera.DataRate = dataRate;
             }
         }
