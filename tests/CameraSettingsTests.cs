@@ -11,7 +11,7 @@ public class CameraSettingsTests
     static Camera Full() => new Camera("CS2100M", 1920, 1080, CameraFeatures.All);
 
     [Fact]
-    public void L8_SaveWritesAKeyForEachSupportedSetting()
+    public void SaveWritesAKeyForEachSupportedSetting()
     {
         var camera = Full();
         camera.ExposureTime_us = 2500;
@@ -42,7 +42,7 @@ public class CameraSettingsTests
     }
 
     [Fact]
-    public void L9_LoadPutsSavedSettingsIntoAnotherCamera()
+    public void LoadPutsSavedSettingsIntoAnotherCamera()
     {
         var source = Full();
         source.ExposureTime_us = 4000;

@@ -14,7 +14,7 @@ public class InterfaceTypesTests
     }
 
     [Fact]
-    public void L10_ImageDataReadsEachLayoutAndMixesGrey()
+    public void ImageDataReadsEachLayoutAndMixesGrey()
     {
         // Two BGR pixels in one row: (B 10, G 20, R 30) and (B 100, G 200, R 50).
         var flat = new ImageData(new ushort[] { 10, 20, 30, 100, 200, 50 }, 2, 1, 3, 8);
@@ -66,7 +66,7 @@ public class InterfaceTypesTests
     }
 
     [Fact]
-    public void L10_EachPluginEventsCallRaisesItsPartner()
+    public void EachPluginEventsCallRaisesItsPartner()
     {
         var host = new Host();
         var raised = new List<string>();

@@ -34,7 +34,7 @@ public class OverlayPluginTests
     }
 
     [Fact]
-    public void P1_HostFindsThePluginByPathAndOpensItsWindow()
+    public void HostFindsThePluginByPathAndOpensItsWindow()
     {
         // The window starts from no settings file, in the tests' own settings folder.
         File.Delete(OverlayTestSession.SettingsPath);
@@ -59,7 +59,7 @@ public class OverlayPluginTests
     }
 
     [Fact]
-    public void P2_OverlaySourceListFollowsTheHostsThatArePresent()
+    public void OverlaySourceListFollowsTheHostsThatArePresent()
     {
         using (var session = new OverlayTestSession())
         {
@@ -92,7 +92,7 @@ public class OverlayPluginTests
     }
 
     [Fact]
-    public void P3_OverlaySessionMergesBothCamerasAndClearsOnClose()
+    public void OverlaySessionMergesBothCamerasAndClearsOnClose()
     {
         var session = new OverlayTestSession();
         Bitmap merged = Overlay(session, Image(2, 1, Color.FromArgb(200, 100, 50)), Image(2, 1, Color.FromArgb(10, 150, 20)));

@@ -26,7 +26,7 @@ public class OverlaySavingTests
         new[] { "btnSaveSingleImage", "btnRecordImagesToggle", "btnConfigureSave" }.All(name => session.Control<Button>(name).Enabled);
 
     [Fact]
-    public void P4_SaveSingleImagePairNamesBothFilesWithThePrimaryFrame()
+    public void SaveSingleImagePairNamesBothFilesWithThePrimaryFrame()
     {
         using (var session = new OverlayTestSession())
         {
@@ -60,7 +60,7 @@ public class OverlaySavingTests
     }
 
     [Fact]
-    public void P5_RecordingStartsAndStopsOnBothHostsAndRestartsTheOverlay()
+    public void RecordingStartsAndStopsOnBothHostsAndRestartsTheOverlay()
     {
         using (var session = new OverlayTestSession())
         {
@@ -112,7 +112,7 @@ public class OverlaySavingTests
     }
 
     [Fact]
-    public void P6_SaveOptionsDialogEditsFormatsFolderAndPrefix()
+    public void SaveOptionsDialogEditsFormatsFolderAndPrefix()
     {
         using (var session = new OverlayTestSession())
         {
@@ -154,7 +154,7 @@ public class OverlaySavingTests
     }
 
     [Fact]
-    public void P7_SettingsAreReadWhenTheWindowOpensAndWrittenWhenItCloses()
+    public void SettingsAreReadWhenTheWindowOpensAndWrittenWhenItCloses()
     {
         using (var session = new OverlayTestSession(("BackgroundThreshold", "40"), ("Opacity", "70"), ("ForegroundFalseColor", "BLUE"), ("SaveFileName", "kept")))
         {
@@ -192,7 +192,7 @@ public class OverlaySavingTests
     }
 
     [Fact]
-    public void P8_OpenSaveFolderReportsWhenTheFolderCannotBeOpened()
+    public void OpenSaveFolderReportsWhenTheFolderCannotBeOpened()
     {
         using (var session = new OverlayTestSession())
         {

@@ -11,7 +11,7 @@ public class SettingsTests
     enum Speed { Slow, Fast }
 
     [Fact]
-    public void L1_FromFileCreatesTheFileAndSaveWritesBackToIt()
+    public void FromFileCreatesTheFileAndSaveWritesBackToIt()
     {
         string path = Path.Combine(TempFolder.Make(), "new folder", "settings.json");
         ISettingDictionary settings = SettingDictionary.FromFile(path);
@@ -99,7 +99,7 @@ public class SettingsTests
     }
 
     [Fact]
-    public void L2_WriteObjectToFileInJson()
+    public void WriteObjectToFileInJson()
     {
         string path = Path.Combine(TempFolder.Make(), "object.json");
         JsonUtilities.WriteObjectToFileInJson(new { Name = "camera", Count = 2 }, path);

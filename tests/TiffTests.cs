@@ -31,7 +31,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L3_LoaderReadsSizePagesPixelsAndTags()
+    public void LoaderReadsSizePagesPixelsAndTags()
     {
         string path = Path.Combine(folder, "l3.tif");
         var writer = TiffWriterFactory.CreateTiffFileWriter();
@@ -56,7 +56,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L3_LoaderRejectsAFileThatIsNotATiff()
+    public void LoaderRejectsAFileThatIsNotATiff()
     {
         string path = Path.Combine(folder, "not.tif");
         File.WriteAllText(path, "not a tiff");
@@ -72,7 +72,7 @@ public class TiffTests
     [InlineData(16, 1)]
     [InlineData(8, 3)]
     [InlineData(16, 3)]
-    public void L4_WriteSingleImageKeepsPixelsAndTags(short bits, short channels)
+    public void WriteSingleImageKeepsPixelsAndTags(short bits, short channels)
     {
         string path = Path.Combine(folder, $"l4_{bits}_{channels}.tif");
         ushort[] data = Ramp(5 * 2 * channels, bits == 8 ? 7 : 900);
@@ -87,7 +87,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L4_UnsupportedBitDepthFailsAndLeavesNoFile()
+    public void UnsupportedBitDepthFailsAndLeavesNoFile()
     {
         string path = Path.Combine(folder, "l4_12.tif");
         var reporter = new RecordingReporter();
@@ -100,7 +100,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L5_RecordingWritesPagesAndRollsOverToTheNextNumber()
+    public void RecordingWritesPagesAndRollsOverToTheNextNumber()
     {
         string path = Path.Combine(folder, "run_3.tif");
         var writer = TiffWriterFactory.CreateTiffFileWriter();
@@ -134,7 +134,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L6_SaveImageDataToDiskWritesEachFormat()
+    public void SaveImageDataToDiskWritesEachFormat()
     {
         var reporter = new RecordingReporter();
         // 16-bit colour comes in as B, G, R and is written as R, G, B.
@@ -176,7 +176,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L7_FenrirWritesSingleImagesAndRollsOverAtTheSizeLimit()
+    public void FenrirWritesSingleImagesAndRollsOverAtTheSizeLimit()
     {
         var writer = FenrirTiffWriterFactory.CreateTiffFileWriter();
         var reporter = new RecordingReporter();
@@ -213,7 +213,7 @@ public class TiffTests
     }
 
     [Fact]
-    public void L7_FenrirRejectsChannelCountsAndDepthsItHasNoImageTypeFor()
+    public void FenrirRejectsChannelCountsAndDepthsItHasNoImageTypeFor()
     {
         var writer = FenrirTiffWriterFactory.CreateTiffFileWriter();
         var reporter = new RecordingReporter();
