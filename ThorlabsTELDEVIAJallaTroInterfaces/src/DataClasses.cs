@@ -14,7 +14,7 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
         /// Width and height of -1 mark no stored ROI, but the getter checks roiSet rather than this
         /// value.
         /// </summary>
-        private Rectangle roi = new Rectangle(0x0, 0x0, -1, -1);
+        private Rectangle roi = new Rectangle(0, 0, -1, -1);
         private ushort[,] ushort2D;
 
         /// <summary>
@@ -81,19 +81,17 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
         {
             get
             {
-                ushort[,,] shortArray = UShort3D;
-                if (shortArray == null)
+                if (UShort3D == null)
                 {
-                    ushort[,] numArray2 = this.ushort2D;
-                    if (numArray2 == null)
+                    if (this.ushort2D == null)
                     {
                         // Flat index is (row * Width + col) * Channels + chan; for example, row 2,
                         // col 3, Width 10 and 3 channels give 69 + chan.
                         return this.UShort1D[(((row * Width) * Channels) + (col * Channels)) + chan];
                     }
-                    return numArray2[row, col];
+                    return this.ushort2D[row, col];
                 }
-                return shortArray[row, col, chan];
+                return UShort3D[row, col, chan];
             }
         }
 
@@ -105,20 +103,18 @@ namespace Thorlabs.TELDEVIA.JallaTroInterfaces
         {
             get
             {
-                ushort[,,] shortArray = UShort3D;
-                if (shortArray == null)
+                if (UShort3D == null)
                 {
-                    ushort[,] numArray2 = this.ushort2D;
-                    if (numArray2 == null)
+                    if (this.ushort2D == null)
                     {
                         // Weights 0.3, 0.6 and 0.1 are applied to channels 2, 1 and 0, so flat
                         // data needs at least 3 channels or the read overruns; the cast truncates
                         // any fraction.
                         return (ushort)((((0.3 * this.UShort1D[(((row * Width) * Channels) + (col * Channels)) + 2]) + (0.6 * this.UShort1D[(((row * Width) * Channels) + (col * Channels)) + 1])) + (0.1 * this.UShort1D[((row * Width) * Channels) + (col * Channels)])));
                     }
-                    return numArray2[row, col];
+                    return this.ushort2D[row, col];
                 }
-                return shortArray[row, col, 0];
+                return UShort3D[row, col, 0];
             }
         }
         
