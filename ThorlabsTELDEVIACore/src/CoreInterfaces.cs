@@ -107,13 +107,13 @@ namespace Thorlabs.TELDEVIA.CoreInterfaces
         short GetCurrentDirectory();
         short NumDirectories();
         bool SetDirectory(short directoryNumber);
-        byte[] GetTagValueByte(TELDEVIA_TIFF_TAG ttt);
-        double[] GetTagValueDouble(TELDEVIA_TIFF_TAG ttt);
-        float[] GetTagValueFloat(TELDEVIA_TIFF_TAG ttt);
-        int[] GetTagValueInt(TELDEVIA_TIFF_TAG ttt);
-        long[] GetTagValueLong(TELDEVIA_TIFF_TAG ttt);
-        short[] GetTagValueShort(TELDEVIA_TIFF_TAG ttt);
-        string[] GetTagValueString(TELDEVIA_TIFF_TAG ttt);
+        byte[] GetTagValueByte(TELDEVIA_TIFF_TAG tag);
+        double[] GetTagValueDouble(TELDEVIA_TIFF_TAG tag);
+        float[] GetTagValueFloat(TELDEVIA_TIFF_TAG tag);
+        int[] GetTagValueInt(TELDEVIA_TIFF_TAG tag);
+        long[] GetTagValueLong(TELDEVIA_TIFF_TAG tag);
+        short[] GetTagValueShort(TELDEVIA_TIFF_TAG tag);
+        string[] GetTagValueString(TELDEVIA_TIFF_TAG tag);
     }
 
     public class ImageMetaData<T>

@@ -235,9 +235,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
         /// follows the same rule. Calling any of them with no file open throws because m_tiff is
         /// null.
         /// </summary>
-        public byte[] GetTagValueByte(TELDEVIA_TIFF_TAG ttt)
+        public byte[] GetTagValueByte(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
@@ -254,9 +254,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             return null;
         }
 
-        public double[] GetTagValueDouble(TELDEVIA_TIFF_TAG ttt)
+        public double[] GetTagValueDouble(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
@@ -273,9 +273,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             return null;
         }
 
-        public float[] GetTagValueFloat(TELDEVIA_TIFF_TAG ttt)
+        public float[] GetTagValueFloat(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
@@ -292,9 +292,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             return null;
         }
 
-        public int[] GetTagValueInt(TELDEVIA_TIFF_TAG ttt)
+        public int[] GetTagValueInt(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
@@ -311,9 +311,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             return null;
         }
 
-        public long[] GetTagValueLong(TELDEVIA_TIFF_TAG ttt)
+        public long[] GetTagValueLong(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
@@ -330,9 +330,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             return null;
         }
 
-        public short[] GetTagValueShort(TELDEVIA_TIFF_TAG ttt)
+        public short[] GetTagValueShort(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
@@ -349,9 +349,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             return null;
         }
 
-        public string[] GetTagValueString(TELDEVIA_TIFF_TAG ttt)
+        public string[] GetTagValueString(TELDEVIA_TIFF_TAG tag)
         {
-            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)ttt);
+            FieldValue[] fieldValue = m_tiff.GetField((TiffTag)tag);
 
             if (fieldValue != null)
             {
