@@ -35,9 +35,8 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             Tiff.SetTagExtender(libTiffTagExtender);
         }
 
-        public bool AddWrite(ImageWriteConfiguration writeConfig, IMessageReporter messageReporter)
+        public bool AddWrite(ImageWriteConfiguration imageWriteConfiguration, IMessageReporter messageReporter)
         {
-            ImageWriteConfiguration imageWriteConfiguration = writeConfig;
             string exceptionMessage = null;
             string exceptionDetailsMessage = null;
 
@@ -273,7 +272,7 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                     // after the image write call is not allowed to call multipageTiff->td_number to get the index of the directory that will be written
                     {
                         // get the cached value of the frame number which will be written with this data
-                        imageWriteConfiguration.LongMeta.TryGetValue(32779, out var frameNumber);
+                        imageWriteConfiguration.LongMeta.TryGetValue((int)TELDEVIA_TIFF_TAG.TIFFTAG_FRAME_NUMBER, out var frameNumber);
                     }
 
                     // Write the TIFF image data to the file
@@ -407,9 +406,9 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                 {
                     case 8:
                         // The 8-bit single-channel buffer is sized to Width × Height bytes, for
-                        // example 640 × 480 = 307,200. The cast to Int32 overflows for images
+                        // example 640 × 480 = 307,200. The int product overflows for images
                         // larger than about 2^31 pixels.
-                        imageSaveDataParam = imageSaveDataReusableArrays.GetArray((Int32)(imageWriteConfiguration.Width * imageWriteConfiguration.Height));
+                        imageSaveDataParam = imageSaveDataReusableArrays.GetArray(imageWriteConfiguration.Width * imageWriteConfiguration.Height);
 
                         {
                             if (null != imageWriteConfiguration.RawSingleChannelData1D)
@@ -447,12 +446,12 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                         // Note that a byte is 8 bits, so we need to divide by
                         // 8 bits per byte, and then multiply by two since the value for each
                         // pixel is actually split between two bytes (assuming 16 bits per pixel)
-                        long currBuffProcIndex = imageWriteConfiguration.Width * 2;
+                        long bytesPerRow = imageWriteConfiguration.Width * 2;
 
                         // Create a buffer for the data that will be put into the TIFF
-                        if (imageSaveDataParam == null || imageSaveDataParam.Length != currBuffProcIndex * imageWriteConfiguration.Height)
+                        if (imageSaveDataParam == null || imageSaveDataParam.Length != bytesPerRow * imageWriteConfiguration.Height)
                         {
-                            imageSaveDataParam = imageSaveDataReusableArrays.GetArray((Int32)(currBuffProcIndex * imageWriteConfiguration.Height));
+                            imageSaveDataParam = imageSaveDataReusableArrays.GetArray((Int32)(bytesPerRow * imageWriteConfiguration.Height));
                         }
 
                         // Convert the data from 16 bit unsigned short values into 8 bit bytes
@@ -508,7 +507,7 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
 
                         if (imageSaveDataParam == null || imageSaveDataParam.Length != imageWriteConfiguration.RawMultiChannelData.Length * 2)
                         {
-                            imageSaveDataParam = imageSaveDataReusableArrays.GetArray((Int32)imageWriteConfiguration.RawMultiChannelData.Length * 2);
+                            imageSaveDataParam = imageSaveDataReusableArrays.GetArray(imageWriteConfiguration.RawMultiChannelData.Length * 2);
                         }
                         // This copies Length × 2 bytes, which assumes 16-bit source elements.
                         Buffer.BlockCopy(imageWriteConfiguration.RawMultiChannelData, 0, imageSaveDataParam, 0, imageSaveDataParam.Length);
@@ -556,22 +555,22 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
             // all values except the polarization image type are set to LONG for TIFF type association with this particular custom tag extender
             TiffFieldInfo[] tiffFieldInfo =
             {
-            new TiffFieldInfo((TiffTag) 32768,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_SIGNIFICANT_BITS_INT"),
-            new TiffFieldInfo((TiffTag) 32768,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_START"),
-            new TiffFieldInfo((TiffTag) 32769,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_IMAGE_VERSION_INT"),
-            new TiffFieldInfo((TiffTag) 32770,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_BIN_X_INT"),
-            new TiffFieldInfo((TiffTag) 32771,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_BIN_Y_INT"),
-            new TiffFieldInfo((TiffTag) 32772,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_ORIGIN_X_INT"),
-            new TiffFieldInfo((TiffTag) 32773,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_ORIGIN_Y_INT"),
-            new TiffFieldInfo((TiffTag) 32774,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_PIXELS_X_INT"),
-            new TiffFieldInfo((TiffTag) 32775,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_PIXELS_Y_INT"),
-            new TiffFieldInfo((TiffTag) 32776,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_EXPOSURE_TIME_US_INT"),
-            new TiffFieldInfo((TiffTag) 32777,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_PIXEL_CLOCK_HZ_INT"),
-            new TiffFieldInfo((TiffTag) 32778,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_NUM_TAPS_INT"),
-            new TiffFieldInfo((TiffTag) 32779,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_FRAME_NUMBER_INT"),
-            new TiffFieldInfo((TiffTag) 32780,  -1,  -1,  TiffType.ASCII, FieldBit.Custom, true, false,  "TELDEVIA_POLARIZATION_IMAGE_TYPE"),
-            new TiffFieldInfo((TiffTag) 32781,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_TIME_STAMP_RELATIVE_NS_HIGH_BITS"),
-            new TiffFieldInfo((TiffTag) 32782,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_TIME_STAMP_RELATIVE_NS_LOW_BITS"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_SIGNIFICANT_BITS,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_SIGNIFICANT_BITS_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_START,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_START"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_VERSION,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_IMAGE_VERSION_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_BINNING_X,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_BIN_X_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_BINNING_Y,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_BIN_Y_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_ROI_ORIGIN_X,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_ORIGIN_X_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_ROI_ORIGIN_Y,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_ORIGIN_Y_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_ROI_PIXELS_X,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_PIXELS_X_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_ROI_PIXELS_Y,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_ROI_PIXELS_Y_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_EXPOSURE,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_EXPOSURE_TIME_US_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_PIXEL_CLOCK,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_PIXEL_CLOCK_HZ_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_NUM_TAPS,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_NUM_TAPS_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_FRAME_NUMBER,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_FRAME_NUMBER_INT"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_POLARIZATION_IMAGE_TYPE,  -1,  -1,  TiffType.ASCII, FieldBit.Custom, true, false,  "TELDEVIA_POLARIZATION_IMAGE_TYPE"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_TIME_STAMP_NS_HIGH_BITS,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_TIME_STAMP_RELATIVE_NS_HIGH_BITS"),
+            new TiffFieldInfo((TiffTag)TELDEVIA_TIFF_TAG.TIFFTAG_TIME_STAMP_NS_LOW_BITS,  1,  1,  TiffType.LONG, FieldBit.Custom, true, false,  "TELDEVIA_TIME_STAMP_RELATIVE_NS_LOW_BITS"),
         };
 
             // Merging must happen inside the extender so that every handle opened afterwards
@@ -593,30 +592,27 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                     return false;
                 }
 
-                // copy to reduce locked scope and get around the ref local restrictions on locks
-                ImageWriteConfiguration _writeConfiguration = writeConfiguration;
-
                 // lock the TIFF handle of the image
                 lock (image)
                 {
                     // Set all the data which will be put into the TIFF file (such as image dimensions, number of bits per pixel, etc)
-                    if (!image.SetField(TiffTag.IMAGEWIDTH, _writeConfiguration.Width))
+                    if (!image.SetField(TiffTag.IMAGEWIDTH, writeConfiguration.Width))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error in SetField for IMAGEWIDTH.");
                     }
-                    if (!image.SetField(TiffTag.IMAGELENGTH, _writeConfiguration.Height))
+                    if (!image.SetField(TiffTag.IMAGELENGTH, writeConfiguration.Height))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error in SetField for IMAGELENGTH.");
                     }
-                    if (!image.SetField(TiffTag.BITSPERSAMPLE, _writeConfiguration.BitsPerChannel))
+                    if (!image.SetField(TiffTag.BITSPERSAMPLE, writeConfiguration.BitsPerChannel))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error in SetField for BITSPERSAMPLE.");
                     }
-                    if (!image.SetField(TiffTag.SAMPLESPERPIXEL, _writeConfiguration.ChannelCount))
+                    if (!image.SetField(TiffTag.SAMPLESPERPIXEL, writeConfiguration.ChannelCount))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error in SetField for SAMPLESPERPIXEL.");
                     }
-                    if (!image.SetField(TiffTag.ROWSPERSTRIP, _writeConfiguration.Height))
+                    if (!image.SetField(TiffTag.ROWSPERSTRIP, writeConfiguration.Height))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error in SetField for ROWSPERSTRIP.");
                     }
@@ -628,7 +624,7 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error in SetField for PLANARCONFIG.");
                     }
-                    if (1 == _writeConfiguration.ChannelCount)
+                    if (1 == writeConfiguration.ChannelCount)
                     {
                         if (!image.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK))
                         {
@@ -646,7 +642,7 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                     // Compression must be turned on last. It may fail if other tags are
                     // not configured correctly. (Note: this is NOT the manual's recommended
                     // ordering of the calls)
-                    switch (_writeConfiguration.Compression)
+                    switch (writeConfiguration.Compression)
                     {
                         case IMAGE_COMPRESSION_ALG.DELTA:
                             if (!image.SetField(TiffTag.COMPRESSION, Compression.LZW))
@@ -670,42 +666,42 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                             break;
                     }
 
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.StringMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.StringMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for StringMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.ByteMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.ByteMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for ByteMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.ShortMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.ShortMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for ShortMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.UshortMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.UshortMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for UshortMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.IntMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.IntMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for IntMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.UintMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.UintMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for UintMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.LongMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.LongMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for LongMeta.");
                         return false;
                     }
-                    if (!InjectCustomTags_mustBeLocked(image, _writeConfiguration.UlongMeta, messageReporter))
+                    if (!InjectCustomTags_mustBeLocked(image, writeConfiguration.UlongMeta, messageReporter))
                     {
                         messageReporter.ReportMessage($"PrepForWrite_mustBeLocked error: InjectCustomTags_mustBeLocked returned an error code for UlongMeta.");
                         return false;
@@ -713,7 +709,7 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                 }
 
                 // Convert the 2D array of values into a 1D array of bytes
-                if (!Convert2DTo1DArray_mustBeLocked(_writeConfiguration, ref imageSaveDataParam, messageReporter))
+                if (!Convert2DTo1DArray_mustBeLocked(writeConfiguration, ref imageSaveDataParam, messageReporter))
                 {
                     // On conversion failure the handle is closed and false is returned, so the
                     // caller writes nothing to the closed handle.
@@ -722,7 +718,7 @@ namespace Thorlabs.TELDEVIA.LibTiffUtilities
                 }
 
                 // if we successfully wrote the write config, reset so it can't be reused accidentally
-                _writeConfiguration.Reset();
+                writeConfiguration.Reset();
 
                 return true;
             }
