@@ -248,7 +248,6 @@ namespace Thorlabs.TELDEVIA.Fenrir
                 }
 
                 //close the file
-                Status = 0;
                 Status = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_close(singleFileHandle);
                 if (Status != 0)
                 {
@@ -287,21 +286,21 @@ namespace Thorlabs.TELDEVIA.Fenrir
                 case ImageSaveDataConfig.RAW_1D_ARRAY:
                     {
                        result = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_add_image(fileHandle, (int)imageType,
-                            (int)imageWriteConfiguration.Width, (int)imageWriteConfiguration.Height,
+                            imageWriteConfiguration.Width, imageWriteConfiguration.Height,
                             imageWriteConfiguration.RawSingleChannelData1D, (int)PIXEL_BUFFER_ELEMENT_SIZE.TL_FENRIR_PIXEL_BUFFER_ELEMENT_SIZE_16BIT);
                     }
                     break;
                 case ImageSaveDataConfig.RAW_2D_ARRAY:
                     {
                         result = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_add_image(fileHandle, (int)imageType,
-                            (int)imageWriteConfiguration.Width, (int)imageWriteConfiguration.Height,
+                            imageWriteConfiguration.Width, imageWriteConfiguration.Height,
                             imageWriteConfiguration.RawSingleChannelData2D, (int)PIXEL_BUFFER_ELEMENT_SIZE.TL_FENRIR_PIXEL_BUFFER_ELEMENT_SIZE_16BIT);
                     }
                     break;
                 case ImageSaveDataConfig.RAW_MULTI_CHANNEL:
                     {
                         result = thorlabs_teldevia_fenrir_sdkDLLImports.tl_fenrir_tiff_add_image(fileHandle, (int)imageType,
-                            (int)imageWriteConfiguration.Width, (int)imageWriteConfiguration.Height,
+                            imageWriteConfiguration.Width, imageWriteConfiguration.Height,
                             imageWriteConfiguration.RawMultiChannelData, (int)PIXEL_BUFFER_ELEMENT_SIZE.TL_FENRIR_PIXEL_BUFFER_ELEMENT_SIZE_16BIT);
                     }
                     break;
