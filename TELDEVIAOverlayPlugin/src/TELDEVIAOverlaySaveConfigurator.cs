@@ -177,8 +177,7 @@ namespace TELDEVIAOverlayPlugin
         {
             // A new snapshot. Its constructor replaces a folder that no longer exists with the
             // Pictures folder and null strings with defaults.
-            TELDEVIAOverlaySaveConfiguratorParameters teldeviaOverlaySaveConfiguratorParameters = new TELDEVIAOverlaySaveConfiguratorParameters(this.m_saveFileName, this.m_saveFolderPath, this.m_singleFileExtension, this.m_recordingFileExtension, this.m_singleFileFormatIdx, this.m_recordingFileFormatIdx);
-            return teldeviaOverlaySaveConfiguratorParameters;
+            return new TELDEVIAOverlaySaveConfiguratorParameters(this.m_saveFileName, this.m_saveFolderPath, this.m_singleFileExtension, this.m_recordingFileExtension, this.m_singleFileFormatIdx, this.m_recordingFileFormatIdx);
         }
         #endregion
 
@@ -246,14 +245,14 @@ namespace TELDEVIAOverlayPlugin
         private void cbRecordingFormat_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             // The item text, e.g. "Motion-JPEG (*.avi)", is passed on and matched by substring.
-            string extension = (string)this.cbRecordingFormat.SelectedItem.ToString();
+            string extension = this.cbRecordingFormat.SelectedItem.ToString();
             this.m_recordingFileFormatIdx = this.cbRecordingFormat.SelectedIndex;
             this.UpdateRecordingFileExtension(extension);
         }
 
         private void cbSingleImageFormat_SelectedIndexChanged(object sender, System.EventArgs e)
         {
-            string extension = (string)this.cbSingleImageFormat.SelectedItem.ToString();
+            string extension = this.cbSingleImageFormat.SelectedItem.ToString();
             this.m_singleFileFormatIdx = this.cbSingleImageFormat.SelectedIndex;
             this.UpdateSingleFileExtension(extension);
         }
