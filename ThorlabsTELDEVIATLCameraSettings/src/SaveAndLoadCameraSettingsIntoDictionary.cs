@@ -328,7 +328,7 @@ namespace Thorlabs.TELDEVIA.TLCameraSettings
             {
                 uint xOrigin = cameraSettings.GetAsUInt("ROIOriginX_pixels", 0);
                 // Handle case of data not with pixelbinning factor 1.
-                if ((long)xOrigin > potentialWidthBinned_pixels.Maximum - 1)
+                if (xOrigin > potentialWidthBinned_pixels.Maximum - 1)
                 {
                     roiAndBin.ROIOriginX_pixels = (uint)(potentialWidthBinned_pixels.Maximum - 1);
                 }
@@ -342,7 +342,7 @@ namespace Thorlabs.TELDEVIA.TLCameraSettings
             {
                 uint yOrigin = cameraSettings.GetAsUInt("ROIOriginY_pixels", 0);
                 // Handle case of data not with pixelbinning factor 1.
-                if ((long)yOrigin > potentialHeightBinned_pixels.Maximum - 1)
+                if (yOrigin > potentialHeightBinned_pixels.Maximum - 1)
                 {
                     roiAndBin.ROIOriginY_pixels = (uint)(potentialHeightBinned_pixels.Maximum - 1);
                 }
@@ -357,7 +357,7 @@ namespace Thorlabs.TELDEVIA.TLCameraSettings
                 uint width = cameraSettings.GetAsUInt("ROIWidth_pixels", 0);
 
                 // Handle case of data not with pixelbinning factor 1.
-                if ((long)width > potentialWidthBinned_pixels.Maximum)
+                if (width > potentialWidthBinned_pixels.Maximum)
                 {
                     roiAndBin.ROIWidth_pixels = (uint)potentialWidthBinned_pixels.Maximum;
                 }
@@ -372,7 +372,7 @@ namespace Thorlabs.TELDEVIA.TLCameraSettings
                 uint height = cameraSettings.GetAsUInt("ROIHeight_pixels", 0);
 
                 // Handle case of data not with pixelbinning factor 1.
-                if ((long)height > potentialHeightBinned_pixels.Maximum)
+                if (height > potentialHeightBinned_pixels.Maximum)
                 {
                     roiAndBin.ROIHeight_pixels = (uint)potentialHeightBinned_pixels.Maximum;
                 }
