@@ -81,7 +81,7 @@ namespace Thorlabs.TELDEVIA.CoreInterfaces
 
     public interface IImageWriter
     {
-        bool AddWrite(ImageWriteConfiguration writeConfig, IMessageReporter messageReporter);
+        bool AddWrite(ImageWriteConfiguration imageWriteConfiguration, IMessageReporter messageReporter);
         void StopWrite(IMessageReporter messageReporter);
         void WriteSingleImage(ImageWriteConfiguration imageWriteConfiguration, IMessageReporter messageReporter);
     }
